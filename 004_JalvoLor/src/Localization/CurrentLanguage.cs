@@ -1,0 +1,12 @@
+namespace JalvoLor.Localization
+{
+    public enum CurrentLanguage
+    {
+        Chinese,
+        English,
+        French,
+        German,
+        Italian,
+        Spanish
+    }
+}

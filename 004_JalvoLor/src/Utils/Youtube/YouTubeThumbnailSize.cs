@@ -1,0 +1,9 @@
+namespace JalvoLor.Utils.Youtube
+{
+    public enum YouTubeThumbnailSize
+    {
+        Small,
+        Medium,
+        Large
+    }
+}
