@@ -31,16 +31,16 @@ namespace BunnyEngine
                 case GestureType.HorizontalDrag:
                     switch (bunny.Orientation)
                     {
-                        case BunnyIntermediateRuntime.Animation.BunnyOrientation.Left:
-                        case BunnyIntermediateRuntime.Animation.BunnyOrientation.Right:
+                        case BunnyIntermediateRuntime.Animation.BunnyOrientation.LEFT:
+                        case BunnyIntermediateRuntime.Animation.BunnyOrientation.RIGHT:
                             return GestureType.VerticalDrag;
                     }
                     return GestureType.HorizontalDrag;
                 case GestureType.VerticalDrag:
                     switch (bunny.Orientation)
                     {
-                        case BunnyIntermediateRuntime.Animation.BunnyOrientation.Left:
-                        case BunnyIntermediateRuntime.Animation.BunnyOrientation.Right:
+                        case BunnyIntermediateRuntime.Animation.BunnyOrientation.LEFT:
+                        case BunnyIntermediateRuntime.Animation.BunnyOrientation.RIGHT:
                             return GestureType.HorizontalDrag;
                     }
                     return GestureType.VerticalDrag;
@@ -58,13 +58,13 @@ namespace BunnyEngine
             float rotation = 0;
             switch (bunny.Orientation)
             {
-                case BunnyIntermediateRuntime.Animation.BunnyOrientation.Left:
+                case BunnyIntermediateRuntime.Animation.BunnyOrientation.LEFT:
                     rotation += MathHelper.ToRadians(-90);
                     break;
-                case BunnyIntermediateRuntime.Animation.BunnyOrientation.Right:
+                case BunnyIntermediateRuntime.Animation.BunnyOrientation.RIGHT:
                     rotation += MathHelper.ToRadians(90);
                     break;
-                case BunnyIntermediateRuntime.Animation.BunnyOrientation.Down:
+                case BunnyIntermediateRuntime.Animation.BunnyOrientation.ROOF:
                     rotation += MathHelper.ToRadians(180);
                     break;
                 default:

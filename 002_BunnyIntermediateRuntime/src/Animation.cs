@@ -22,11 +22,11 @@ namespace BunnyIntermediateRuntime {
         public bool Finished { get; set; }
 
         public enum BunnyOrientation {
-            NO_CHANGE,
-            ON_FLOOR,
-            ON_LEFT,
-            ON_RIGHT,
-            ON_ROOF,
+            NONE,
+            FLOOR,
+            LEFT,
+            RIGHT,
+            ROOF,
         }
         
         public enum AnimationContext {

@@ -9,6 +9,7 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Runtime.Serialization;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace JalvoLor.Storage
@@ -121,10 +122,32 @@ namespace JalvoLor.Storage
                     {
                         try
                         {
-                            // Passes width, height and crop through to Texture2D.FromStream, which
-                            // resizes the image while decoding it; failures give null as in the
-                            // overload above.
-                            return Texture2D.FromStream(graphicsDevice, istm, width, height, crop);
+                            // Decodes the image, then resizes it into a render target: with crop the
+                            // image fills width x height, scaled about its centre and clipped; without
+                            // it the aspect ratio is kept and the result fits inside width x height.
+                            // Failures give null as in the overload above.
+                            Texture2D image = Texture2D.FromStream(graphicsDevice, istm);
+                            float scale = crop ? Math.Max((float)width / image.Width, (float)height / image.Height)
+                                               : Math.Min((float)width / image.Width, (float)height / image.Height);
+                            if (!crop)
+                            {
+                                width = (int)Math.Round(image.Width * scale);
+                                height = (int)Math.Round(image.Height * scale);
+                            }
+                            int sourceWidth = (int)Math.Round(width / scale);
+                            int sourceHeight = (int)Math.Round(height / scale);
+                            RenderTarget2D resized = new RenderTarget2D(graphicsDevice, width, height);
+                            graphicsDevice.SetRenderTarget(resized);
+                            using (SpriteBatch spriteBatch = new SpriteBatch(graphicsDevice))
+                            {
+                                spriteBatch.Begin();
+                                spriteBatch.Draw(image, new Rectangle(0, 0, width, height),
+                                    new Rectangle((image.Width - sourceWidth) / 2, (image.Height - sourceHeight) / 2, sourceWidth, sourceHeight), Color.White);
+                                spriteBatch.End();
+                            }
+                            graphicsDevice.SetRenderTarget(null);
+                            image.Dispose();
+                            return resized;
                         }
                         catch
                         {

@@ -1,0 +1,45 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+namespace Bunny.Tests
+{
+    /// <summary>One Game with a real GraphicsDevice (under Xvfb), shared by every test that draws or loads content.</summary>
+    public class GameFixture : IDisposable
+    {
+        public Game Game { get; }
+        public GraphicsDevice Device => Game.GraphicsDevice;
+
+        public GameFixture()
+        {
+            Game = new Game();
+            new GraphicsDeviceManager(Game) { PreferredBackBufferWidth = 480, PreferredBackBufferHeight = 800 };
+            Game.RunOneFrame();
+        }
+
+        /// <summary>A ContentManager rooted at the folder the tests write their .xnb files into, as a game makes one.</summary>
+        public ContentManager Content() => new ContentManager(Game.Services, Xnb.Root);
+
+        /// <summary>Draws into a fresh target, then reads its pixels back.</summary>
+        public Color[] Draw(Action draw, int width = 64, int height = 64)
+        {
+            using (var target = new RenderTarget2D(Device, width, height, false, SurfaceFormat.Color, DepthFormat.Depth24))
+            {
+                Device.SetRenderTarget(target);
+                Device.Clear(Color.Black);
+                draw();
+                Device.SetRenderTarget(null);
+                var pixels = new Color[width * height];
+                target.GetData(pixels);
+                return pixels;
+            }
+        }
+
+        public void Dispose() => Game.Dispose();
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture> { }
+}
