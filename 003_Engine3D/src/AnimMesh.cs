@@ -207,11 +207,14 @@ namespace Engine3D
 				// seconds.
 				float total = (float)nframes / 30.0f;
 				// When looping, one clip length is subtracted; non-looping playback holds at the
-				// end but leaves finish unset, which only nextFrame and stop set.
+				// end and sets finish, as nextFrame does.
 				if (life > total)
 				{
 					if (!loop)
+					{
 						life = total;
+						finish = true;
+					}
 					else
 						life -= total;
 				}

@@ -140,9 +140,8 @@ namespace Engine3D
 		protected override Animation Read(ContentReader reader, Animation existingInstance)
 		{
 			Animation anim = new Animation();
-			// The name is the last segment of the asset path, split on backslashes or double
-			// slashes.
-			anim.Name = reader.AssetName.Split(new string[] { "\\", "//" }, StringSplitOptions.None).Last();
+			// The name is the last segment of the asset path, split on backslashes or slashes.
+			anim.Name = reader.AssetName.Split(new string[] { "\\", "/" }, StringSplitOptions.None).Last();
 			// This matrix comes before the compression flag and is post-multiplied onto every
 			// matrix below.
 			Matrix env_mtx = reader.ReadMatrix();
@@ -245,8 +244,8 @@ namespace Engine3D
 				anim.raw_frames[n].mtx *= env_mtx;
 			for (int n = 0; n < anim.header.nframes * count_meshes; n++)
 				anim.raw_transforms[n].mtx *= env_mtx;
-            // Only this exact asset path gets the reversed half appended.
-            if (reader.AssetName == "3DAssets\\bunny\\anims\\Interactions\\Tickle\\Tickle_loop")
+            // Only this exact asset path, with either separator, gets the reversed half appended.
+            if (reader.AssetName.Replace('\\', '/') == "3DAssets/bunny/anims/Interactions/Tickle/Tickle_loop")
 				anim.createRevert();
 			return anim;
 		}

@@ -48,6 +48,6 @@ namespace Engine3D
 			timers.Clear();
 		}
 		static public Timer instance = new Timer();
-		string current_key;
+		string current_key = "";
     };
 }
