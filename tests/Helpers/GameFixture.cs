@@ -37,6 +37,18 @@ namespace Bunny.Tests
             }
         }
 
+        /// <summary>A one-colour texture.</summary>
+        public Texture2D Solid(Color color, int width = 1, int height = 1)
+        {
+            var texture = new Texture2D(Device, width, height);
+            var pixels = new Color[width * height];
+            Array.Fill(pixels, color);
+            texture.SetData(pixels);
+            return texture;
+        }
+
+        public static GameTimerEventArgs Elapsed(double milliseconds) => new GameTimerEventArgs(TimeSpan.FromMilliseconds(milliseconds));
+
         public void Dispose() => Game.Dispose();
     }
 

@@ -36,7 +36,7 @@ namespace JalvoLor.Input
                     m_FirstTouch = new Vector3(inputState.TouchState[0].Position, 0);
                 }
 
-                m_Points.Add(m_FirstTouch);
+                m_Points.Add(new Vector3(touch.Position, 0));
 
                 if (m_Points.Count >= 10)
                 {
@@ -88,7 +88,7 @@ namespace JalvoLor.Input
 
                     float averageRadius = (float)Math.Abs(Vector3.Distance(calculatedCenter, m_FirstTouch));
 
-                    if (averageRadius < 30.0f && averageRadius != 0)
+                    if (averageRadius < 30.0f)
                         return false;
 
                     

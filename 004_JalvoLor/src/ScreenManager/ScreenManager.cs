@@ -157,6 +157,8 @@ namespace JalvoLor.ScreenManager
                 screenNames.Add(screen.GetType().Name);
 
             }
+
+            Console.WriteLine("Screens: " + string.Join(", ", screenNames));
         }
 
         public void Draw(GameTimerEventArgs gameTime)

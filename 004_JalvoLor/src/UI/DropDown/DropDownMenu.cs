@@ -44,7 +44,7 @@ namespace JalvoLor.UI.DropDown
         private Rectangle collapseButtonOverlaySourceRectangle;
 
         /// <summary>
-        /// The elapsed time is left at its field default of zero whatever the initial state is.
+        /// SetState matches the elapsed time to the initial state, so an Expanded menu starts open.
         /// </summary>
         public DropDownMenu(TransitionState initialState,
             Texture2D buttonsTexture,
@@ -84,6 +84,10 @@ namespace JalvoLor.UI.DropDown
         public void SetState(TransitionState newState)
         {
             transitionState = newState;
+            if (newState == TransitionState.Expanded)
+                elapsedTransitionTime = TOTAL_TRANSITION_TIME;
+            else if (newState == TransitionState.Collapsed)
+                elapsedTransitionTime = 0.0f;
         }
 
         public void Add(DropDownElement element)

@@ -32,6 +32,7 @@ namespace JalvoLor.UI.Scroll
 
             if (scrollArea.ScrollElementsWidth - scrollArea.Width > 0) // ispravno inicijalizuj parametre (pomjer i velicina)
             {
+                Visible = true; // sadržaj je širi od prostora, pa scrollbar prati poziciju
                 barDestinationRectangle.Height = barHeight; // scrollbar-ov atribut visine jednak je prosleđenoj visini
                 barDestinationRectangle.Y = (int)(scrollArea.Bottom - barDestinationRectangle.Height); // y poziciju redefiniši kao okvirnu y poziciju
                 barDestinationRectangle.Width = (int)MathHelper.Lerp(0, scrollArea.Width, scrollArea.Width / scrollArea.ScrollElementsWidth); // scrollbar-ov atribut širine jednak je proporcijalnoj širini prostora u kojem je smješten

@@ -69,7 +69,7 @@ namespace JalvoLor.UI.Scroll
 
         protected override bool TryScroll(GestureSample gesture)
         {
-            if (gesture.GestureType == GestureType.FreeDrag)
+            if (gesture.GestureType == GestureType.HorizontalDrag)
             {
                 speed += SpeedMultiplier*gesture.Delta.X;
                 return true;
