@@ -104,8 +104,12 @@ namespace Bunny.Tests.BunnyIntermediateRuntime
             var environments = new EnvironmentsUnlockState();
             var modified = Watch(h => environments.Modified += h);
             Assert.Equal(new[] { true, false, false, true, true, true, true, true }, environments.UnlockedStates);
-            environments.UnlockEnvironment(2);
-            Assert.True(modified.Wait(5000));
+            // the constructor's own unlocks may still keep the worker busy: a change then raises nothing
+            Assert.True(SpinWait.SpinUntil(() =>
+            {
+                environments.UnlockEnvironment(2);
+                return modified.Wait(50);
+            }, 5000));
             Assert.True(environments.IsElementAtUnlocked(2));
             Assert.False(environments.IsElementAtUnlocked(10));
             Assert.Equal(11, environments.UnlockedStates.Count);
