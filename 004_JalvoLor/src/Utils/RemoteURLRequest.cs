@@ -145,10 +145,11 @@ namespace JalvoLor.Utils {
                 var streamReader = new StreamReader(stream);
                 // read the content of the file UTF-8 encoded
                 {
-                    // Reads the whole body as text; this is the value later exposed through
-                    // Response.
-                    Response = streamReader.ReadToEnd();
+                    // Reads the whole body once into memory: its text is exposed through Response,
+                    // and the same bytes, rewound, are handed on as Data.
                     var memoryStream = new MemoryStream(ReadToEnd(streamReader.BaseStream));
+                    Response = new StreamReader(memoryStream).ReadToEnd();
+                    memoryStream.Position = 0;
                     // close local streamreader and stream
                     stream.Close();
                     streamReader.Close();
