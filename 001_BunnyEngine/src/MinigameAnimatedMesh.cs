@@ -53,13 +53,13 @@ namespace BunnyEngine
 				sub.texture = c.Load<Texture2D>("3DAssets/minigames/" + name_minigame + "/" + name_minigame + "_CrazyHat_texture");
 				
 				sub = mesh.getSubmeshByName("body_low02");
-				sub.texture = c.Load<Texture2D>("3DAssets/Costumes/textures/bunnyNaked");
+				sub.texture = c.Load<Texture2D>("3DAssets/costumes/textures/BunnyNaked");
 				
 				sub = mesh.getSubmeshByName("B_R_eye01");
-				sub.texture = c.Load<Texture2D>("3DAssets/Costumes/textures/bunnyNaked");
+				sub.texture = c.Load<Texture2D>("3DAssets/costumes/textures/BunnyNaked");
 				
 				sub = mesh.getSubmeshByName("B_L_eye01");
-				sub.texture = c.Load<Texture2D>("3DAssets/Costumes/textures/bunnyNaked");
+				sub.texture = c.Load<Texture2D>("3DAssets/costumes/textures/BunnyNaked");
 				
 				sub = mesh.getSubmeshByName("boite01");
 				sub.texture = c.Load<Texture2D>("3DAssets/minigames/" + name_minigame + "/" + name_minigame + "_Box_texture");

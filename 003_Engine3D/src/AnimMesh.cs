@@ -152,7 +152,7 @@ namespace Engine3D
 				// XNA uses row vectors, so the frame matrix applies first, then the yaw about Y,
 				// then local_world.
 				effect.World = curr_mtx_frame*curr_yaw*local_world;
-				effect.Techniques[0].Passes[0].Apply();
+				effect.CurrentTechnique.Passes[0].Apply();
 				device.SetVertexBuffer(vb);
 				// Vertices are drawn as a plain list, three per triangle; for example, 36 vertices
 				// give 12 triangles.

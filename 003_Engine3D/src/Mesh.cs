@@ -120,7 +120,7 @@ namespace Engine3D
 				
 				effect.AmbientLightColor = ambient_color.ToVector3();
 				effect.World *= local_world; //this matrix is computed by the reader
-				effect.Techniques[0].Passes[0].Apply();
+				effect.CurrentTechnique.Passes[0].Apply();
 
 				device.SetVertexBuffer(vb);
 				device.DrawPrimitives(primitive, 0, vertices.Length / 3);

@@ -26,7 +26,7 @@ namespace Engine3D
             effect.TextureEnabled = false;
             effect.VertexColorEnabled = true;
             
-            effect.Techniques[0].Passes[0].Apply();
+            effect.CurrentTechnique.Passes[0].Apply();
             
             VertexPositionColor[] v = new VertexPositionColor[6];
 

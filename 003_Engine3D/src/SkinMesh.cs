@@ -235,7 +235,7 @@ namespace Engine3D
                 effect.SpecularColor = Vector3.Zero;
                 effect.DirectionalLight0.Direction = Vector3.Down;
                 effect.World = local_world * effect.World;
-                effect.Techniques[0].Passes[0].Apply();
+                effect.CurrentTechnique.Passes[0].Apply();
 
                 device.SetVertexBuffer(vb);
                 device.DrawPrimitives(pt, 0, vertices.Length / 3);
@@ -260,7 +260,7 @@ namespace Engine3D
                 effect.SpecularColor = Vector3.Zero;
                 effect.DirectionalLight0.Direction = Vector3.Down;
                 effect.World *= local_world;
-                effect.Techniques[0].Passes[0].Apply();
+                effect.CurrentTechnique.Passes[0].Apply();
 
                 device.SetVertexBuffer(vb);
                 device.DrawPrimitives(pt, 0, vertices.Length / 3);
@@ -280,7 +280,7 @@ namespace Engine3D
                     effect.Parameters["Texture"].SetValue(texture);
                 }
 
-                effect.Techniques[0].Passes[0].Apply();
+                effect.CurrentTechnique.Passes[0].Apply();
 
                 device.SetVertexBuffer(vb);
                 device.DrawPrimitives(pt, 0, vertices.Length / 3);

@@ -44,14 +44,14 @@ namespace Bunny.Tests.Engine3D
             skin.sub_meshes[0].texture = white;
 
             var basic = game.Draw(() => skin.render(game.Device, Basic()));
-            var skinned = game.Draw(() =>
-            {
-                var effect = new SkinnedEffect(game.Device) { View = View, Projection = Projection, World = Matrix.Identity };
-                skin.render(game.Device, effect);
-            });
+            var effect = new SkinnedEffect(game.Device) { View = View, Projection = Projection, World = Matrix.Identity };
+            var skinned = game.Draw(() => skin.render(game.Device, effect));
+            // the effect's own technique (four weights, lit, textured) draws every time, not only the first
+            var again = game.Draw(() => skin.render(game.Device, effect));
 
             Assert.NotEqual(Color.Black, Centre(basic));
             Assert.NotEqual(Color.Black, Centre(skinned));
+            Assert.Equal(skinned, again);
         }
 
         [Fact]

@@ -6,7 +6,11 @@ using Xunit;
 
 namespace Bunny.Tests
 {
-    /// <summary>One Game with a real GraphicsDevice (under Xvfb), shared by every test that draws or loads content.</summary>
+    /// <summary>
+    /// One Game with a real GraphicsDevice (under Xvfb), shared by every test that draws or loads content.
+    /// MonoGame hands graphics work from other threads to the thread that made the Game, which the tests
+    /// never pump: xunit.runner.json keeps every test on one thread.
+    /// </summary>
     public class GameFixture : IDisposable
     {
         public Game Game { get; }
