@@ -33,13 +33,18 @@ namespace Bunny.Tests
             Xnb.Texture("3DAssets/bunny/Shadow", 4, 4, new Color(0, 0, 0, 200));
             Assets.SkinMesh("3DAssets/costumes/skins/hat", new[] { Quad("hat", 15, new Vector3(0, 140, 0), 0) }, Matrix.Identity, false);
             Xnb.Texture("3DAssets/costumes/skins/hat_tex", 4, 4, Color.Lime);
-            foreach (var name in new[] { "Idle/Idle_Look", "Idle/Idle_Blink", "Interactions/Dance/Dance_all", "Interactions/Tummy/Poke2", "Interactions/Run/Run_side" })
+            foreach (var name in new[] { "Idle/Idle_Blink", "Interactions/Tummy/Poke2", "Interactions/Run/Run_side" })
                 Animation("3DAssets/bunny/anims/" + name, 6);
+            // the idle cycle bobs the ears, the dance sways the body
+            Animation("3DAssets/bunny/anims/Idle/Idle_Look", 6, 10, (f, b) => b == 1 || b == 2 ? 10 * MathF.Sin(f * MathF.PI / 5) * Vector3.UnitY : Vector3.Zero);
+            Animation("3DAssets/bunny/anims/Interactions/Dance/Dance_all", 6, 30, (f, b) => b == 0 ? 20 * MathF.Sin(f * MathF.PI / 7.5f) * Vector3.UnitX : Vector3.Zero);
+            // the example's button: its normal and pressed halves
+            Xnb.Texture("UI/button", 2, 1, Color.LightGray, Color.DarkGray);
         }
 
-        /// <summary>An animation of the bunny: bone b raised 20 b, eyes in place, the body meshes still.</summary>
-        public static void Animation(string asset, int meshes, int frames = 10) =>
-            Assets.Animation(asset, frames, Bones.Length, meshes, (f, b) => Matrix.CreateTranslation(0, 20 * b, 0),
+        /// <summary>An animation of the bunny: bone b raised 20 b and moved by motion(frame, bone), eyes in place, the body meshes still.</summary>
+        public static void Animation(string asset, int meshes, int frames = 10, Func<int, int, Vector3> motion = null) =>
+            Assets.Animation(asset, frames, Bones.Length, meshes, (f, b) => Matrix.CreateTranslation(new Vector3(0, 20 * b, 0) + (motion?.Invoke(f, b) ?? Vector3.Zero)),
                 (m, f) => m == 4 ? Matrix.CreateTranslation(EyeLeft) : m == 5 ? Matrix.CreateTranslation(EyeRight) : Matrix.Identity, Matrix.Identity);
     }
 }

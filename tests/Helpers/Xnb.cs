@@ -66,8 +66,8 @@ namespace Bunny.Tests
             w.Write(bytes);
         }
 
-        /// <summary>A flat one-colour texture, as MonoGame's Texture2DReader reads it.</summary>
-        public static void Texture(string asset, int width, int height, Color color)
+        /// <summary>A flat texture, as MonoGame's Texture2DReader reads it: pixel i takes colors[i % colors.Length].</summary>
+        public static void Texture(string asset, int width, int height, params Color[] colors)
         {
             Write(asset, "Microsoft.Xna.Framework.Content.Texture2DReader", Bytes(w =>
             {
@@ -77,7 +77,7 @@ namespace Bunny.Tests
                 w.Write(1);
                 w.Write(width * height * 4);
                 for (int i = 0; i < width * height; i++)
-                    w.Write(color.PackedValue);
+                    w.Write(colors[i % colors.Length].PackedValue);
             }));
         }
 
