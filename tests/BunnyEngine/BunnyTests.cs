@@ -13,9 +13,9 @@ namespace Bunny.Tests.BunnyEngine
     public class BunnyTests
     {
         private readonly GameFixture game;
-        private static readonly Matrix View = Matrix.CreateLookAt(new Vector3(0, 150, 400), new Vector3(0, 60, 0), Vector3.Up);
-        private static readonly Matrix Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 480f / 800f, 1f, 2000f);
-        private static readonly Viewport Screen = new Viewport(0, 0, 480, 800);
+        internal static readonly Matrix View = Matrix.CreateLookAt(new Vector3(0, 150, 400), new Vector3(0, 60, 0), Vector3.Up);
+        internal static readonly Matrix Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 480f / 800f, 1f, 2000f);
+        internal static readonly Viewport Screen = new Viewport(0, 0, 480, 800);
         private static readonly Color Clear = new Color(100, 100, 200);
 
         public BunnyTests(GameFixture game)
@@ -32,7 +32,7 @@ namespace Bunny.Tests.BunnyEngine
             return bunny;
         }
 
-        static Vector3 OnScreen(Vector3 point) => Screen.Project(point, Projection, View, Matrix.Identity);
+        internal static Vector3 OnScreen(Vector3 point) => Screen.Project(point, Projection, View, Matrix.Identity);
 
         Color[] Render(global::BunnyEngine.Bunny bunny) => game.Draw(() =>
         {

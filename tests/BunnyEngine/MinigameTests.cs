@@ -10,9 +10,7 @@ namespace Bunny.Tests.BunnyEngine
     public class MinigameTests
     {
         private readonly GameFixture game;
-        private static readonly Matrix View = Matrix.CreateLookAt(new Vector3(0, 150, 400), new Vector3(0, 60, 0), Vector3.Up);
-        private static readonly Matrix Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 480f / 800f, 1f, 2000f);
-        private static readonly Viewport Screen = new Viewport(0, 0, 480, 800);
+        private static readonly Matrix View = BunnyTests.View, Projection = BunnyTests.Projection;
 
         public MinigameTests(GameFixture game)
         {
@@ -41,7 +39,7 @@ namespace Bunny.Tests.BunnyEngine
             return bunny;
         }
 
-        static Vector3 OnScreen(Vector3 point) => Screen.Project(point, Projection, View, Matrix.Identity) * new Vector3(1, 1, 0);
+        static Vector3 OnScreen(Vector3 point) => BunnyTests.OnScreen(point) * new Vector3(1, 1, 0);
 
         Color At(global::BunnyEngine.Bunny bunny, Vector3 point)
         {
