@@ -41,6 +41,18 @@ namespace Bunny.Tests
             }
         }
 
+        /// <summary>Draws sprites (point sampled) into a fresh target, then reads its pixels back.</summary>
+        public Color[] DrawSprites(Action<SpriteBatch> draw, int width, int height)
+        {
+            using (var batch = new SpriteBatch(Device))
+                return Draw(() =>
+                {
+                    batch.Begin(samplerState: SamplerState.PointClamp);
+                    draw(batch);
+                    batch.End();
+                }, width, height);
+        }
+
         /// <summary>A one-colour texture.</summary>
         public Texture2D Solid(Color color, int width = 1, int height = 1)
         {

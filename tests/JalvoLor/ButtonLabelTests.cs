@@ -37,16 +37,7 @@ namespace Bunny.Tests.JalvoLor
             return texture;
         }
 
-        Color[] Draw(Action<SpriteBatch> draw, int width = 100)
-        {
-            var batch = new SpriteBatch(game.Device);
-            return game.Draw(() =>
-            {
-                batch.Begin(samplerState: SamplerState.PointClamp);
-                draw(batch);
-                batch.End();
-            }, width, 100);
-        }
+        Color[] Draw(Action<SpriteBatch> draw, int width = 100) => game.DrawSprites(draw, width, 100);
 
         [Fact]
         public void ButtonClicksWhenTheHeldFingerLiftsInside()

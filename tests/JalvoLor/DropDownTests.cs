@@ -86,13 +86,7 @@ namespace Bunny.Tests.JalvoLor
             var frame = new Texture2D(game.Device, 40, 40);
             var clear = new Color[40 * 40];
             frame.SetData(clear);
-            var batch = new SpriteBatch(game.Device);
-            Color[] Draw() => game.Draw(() =>
-            {
-                batch.Begin();
-                menu.Draw(batch, frame);
-                batch.End();
-            }, 300, 300);
+            Color[] Draw() => game.DrawSprites(batch => menu.Draw(batch, frame), 300, 300);
 
             var pixels = Draw();
             int centreX = (int)(shot.X + 20), centreY = (int)(shot.Y + 20);

@@ -42,16 +42,7 @@ namespace Bunny.Tests.JalvoLor
             Assert.False(Circle(Enumerable.Range(0, 14).Select(i => new Vector2(100 + 20 * i, 400))));
         }
 
-        Color[] Draw(Action<SpriteBatch> draw)
-        {
-            var batch = new SpriteBatch(game.Device);
-            return game.Draw(() =>
-            {
-                batch.Begin(samplerState: SamplerState.PointClamp);
-                draw(batch);
-                batch.End();
-            }, 50, 50);
-        }
+        Color[] Draw(Action<SpriteBatch> draw) => game.DrawSprites(draw, 50, 50);
 
         [Fact]
         public void HelperResizesFillsAndMeasuresAngles()

@@ -103,13 +103,10 @@ namespace Bunny.Tests.JalvoLor
             var shown = game.Draw(counter.Draw, 480, 40);
 
             var font = new ContentManager(game.Game.Services, "Content").Load<SpriteFont>("StandardAssets/Fonts/SmallFont");
-            var batch = new SpriteBatch(game.Device);
-            var expected = game.Draw(() =>
+            var expected = game.DrawSprites(batch =>
             {
-                batch.Begin();
                 batch.DrawString(font, "fps: 3", new Vector2(220, 10), Color.Black);
                 batch.DrawString(font, "fps: 3", new Vector2(222, 12), Color.White);
-                batch.End();
             }, 480, 40);
             Assert.Contains(Color.White, shown);
             Assert.Equal(expected, shown);
