@@ -32,6 +32,15 @@ namespace Bunny.Tests
             w.Write(p.X); w.Write(p.Y);
         }
 
+        /// <summary>Tag, version 1, magic and item count: the header every format but Animation starts with.</summary>
+        static void Header(BinaryWriter w, string tag, uint magic, int count)
+        {
+            w.Write(tag.ToCharArray());
+            w.Write(1u);
+            w.Write(magic);
+            w.Write((uint)count);
+        }
+
         static void SubHeader(BinaryWriter w, string name, int vertices, int vertexSize, uint magic = 0x1689F2ABu)
         {
             w.Write("SUBM".ToCharArray());
@@ -49,10 +58,7 @@ namespace Bunny.Tests
         {
             var raw = Xnb.Bytes(w =>
             {
-                w.Write("SKEL".ToCharArray());
-                w.Write(1u);
-                w.Write(0x93fd3726u);
-                w.Write((uint)bones.Length);
+                Header(w, "SKEL", 0x93fd3726u, bones.Length);
                 for (int i = 0; i < bones.Length; i++)
                 {
                     w.WriteName(bones[i], 32);
@@ -69,10 +75,7 @@ namespace Bunny.Tests
         {
             var raw = Xnb.Bytes(w =>
             {
-                w.Write("SKIN".ToCharArray());
-                w.Write(1u);
-                w.Write(0xFF858F0Bu);
-                w.Write((uint)parts.Length);
+                Header(w, "SKIN", 0xFF858F0Bu, parts.Length);
                 foreach (var part in parts)
                 {
                     SubHeader(w, part.Name, part.Triangles.Length, 64, 0x3674F20Fu);
@@ -110,10 +113,7 @@ namespace Bunny.Tests
         {
             var raw = Xnb.Bytes(w =>
             {
-                w.Write("MESH".ToCharArray());
-                w.Write(1u);
-                w.Write(0xff858f0bu);
-                w.Write((uint)parts.Length);
+                Header(w, "MESH", 0xff858f0bu, parts.Length);
                 foreach (var part in parts)
                 {
                     SubHeader(w, part.Name, part.Triangles.Length, 32);
@@ -133,10 +133,7 @@ namespace Bunny.Tests
         {
             var raw = Xnb.Bytes(w =>
             {
-                w.Write("AMSH".ToCharArray());
-                w.Write(1u);
-                w.Write(0xFF858F0Bu);
-                w.Write((uint)parts.Length);
+                Header(w, "AMSH", 0xFF858F0Bu, parts.Length);
                 w.Write((uint)frames);
                 for (int n = 0; n < parts.Length; n++)
                 {
