@@ -219,7 +219,7 @@ namespace Engine3D
 		public void ClearOldCycle()
 		{
 			//remove the oldest cycle
-			for (int i = anims.Count -1; i >= 0; i--)
+			for (int i = 0; i < anims.Count; i++)
 			{
 				if (anims[i].type == TTypeAnim.CYCLE )
 				{

@@ -46,6 +46,7 @@ namespace Engine3D
 		{
 			current_key = "";
 			timers.Clear();
+			watch.Stop(); watch.Reset();
 		}
 		static public Timer instance = new Timer();
 		string current_key = "";

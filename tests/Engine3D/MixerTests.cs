@@ -64,6 +64,9 @@ namespace Bunny.Tests.Engine3D
             Assert.Equal(1, mixer.CyclesCount());
             mixer.removeAllActions();
             Assert.False(mixer.hasAction());
+            mixer.update(0.3f);
+            Assert.Equal(1, mixer.CyclesCount());
+            Assert.Equal(2f, mixer.pose[0].Translation.X);
             Assert.Equal(0, mixer.CurrentFrame(Mixer.TTypeAnim.ACTION));
             mixer.removeAllCycles();
             Assert.Equal(0, mixer.CyclesCount());

@@ -19,6 +19,15 @@ namespace Bunny.Tests.Engine3D
             Assert.All(timer.timers, t => Assert.True(t.elapsed >= 0));
             timer.reset();
             Assert.Empty(timer.timers);
+
+            timer.start("a");
+            System.Threading.Thread.Sleep(80);
+            timer.reset();
+            timer.start("b");
+            System.Threading.Thread.Sleep(10);
+            timer.stop();
+            Assert.Equal("b", Assert.Single(timer.timers).name);
+            Assert.InRange(timer.timers[0].elapsed, 0.005f, 0.06f);
         }
     }
 }
