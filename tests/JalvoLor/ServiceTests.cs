@@ -150,7 +150,8 @@ namespace Bunny.Tests.JalvoLor
             var loader = new YoutubeMetadataLoader();
             loader.DataLoadedSuccess += (s, e) => result.TrySetResult((e.Data, true));
             loader.DataLoadedFailure += (s, e) => result.TrySetResult((null, false));
-            loader.GetYoutubeChannelMetadata(new Uri(url));
+            // Started off xunit's context, which would otherwise wait for the WebClient and resume the next tests on its thread.
+            Task.Run(() => loader.GetYoutubeChannelMetadata(new Uri(url))).Wait();
             return result.Task;
         }
 
