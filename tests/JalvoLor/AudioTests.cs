@@ -16,13 +16,13 @@ namespace Bunny.Tests.JalvoLor
     {
         public AudioTests(GameFixture game) { }
 
-        /// <summary>A loud 440 Hz tone, 16-bit mono.</summary>
-        static SoundEffect Tone(double seconds)
+        /// <summary>A 440 Hz tone, 16-bit mono, loud unless told otherwise.</summary>
+        static SoundEffect Tone(double seconds, int amplitude = 20000)
         {
             var samples = new byte[(int)(22050 * seconds) * 2];
             for (int i = 0; i < samples.Length / 2; i++)
             {
-                short value = (short)(20000 * Math.Sin(2 * Math.PI * 440 * i / 22050));
+                short value = (short)(amplitude * Math.Sin(2 * Math.PI * 440 * i / 22050));
                 samples[2 * i] = (byte)value;
                 samples[2 * i + 1] = (byte)(value >> 8);
             }
@@ -92,21 +92,28 @@ namespace Bunny.Tests.JalvoLor
         }
 
         [Fact]
-        public void MicrophoneHearsWhatIsPlayedAfterItsLearningPeriod()
+        public void MicrophoneLearnsTheHumThenHearsOnlyWhatIsLouder()
         {
-            var microphone = MicrophoneManager.Instance;
-            Pump(16000);
-            microphone.Start();
-            Pump(500);
-            Assert.Equal(0, microphone.Volume);
-
             AudioManager.Instance.SoundOn = true;
+            MicrophoneManager microphone;
             try
             {
-                AudioManager.Instance.PlaySound(Tone(2));
+                // A hum through the 15 s learning, which ends by stopping the microphone, then silence.
+                AudioManager.Instance.PlaySound(Tone(20, 2000), out var hum);
+                microphone = MicrophoneManager.Instance;
+                Pump(20000, () => Microphone.Default.State == MicrophoneState.Stopped);
+                hum.Stop();
+                Assert.InRange(microphone.Noise, 500, 2000);
+                microphone.Start();
+                Pump(500);
+                Assert.Equal(0, microphone.Volume);
+
+                AudioManager.Instance.PlaySound(Tone(1.5));
                 int loudest = 0;
-                Pump(1500, () => (loudest = Math.Max(loudest, microphone.Volume)) > 0);
-                Assert.True(loudest > 0);
+                Pump(3000, () => (loudest = Math.Max(loudest, microphone.Volume)) > 5000);
+                Assert.True(loudest > 5000);
+                Pump(2000);
+                Assert.Equal(0, microphone.Volume);
             }
             finally
             {

@@ -76,6 +76,16 @@ namespace Bunny.Tests.JalvoLor
             set.SetState(DropDownMenu.TransitionState.Expanded);
             set.Update(GameFixture.Elapsed(0), new InputState());
             Assert.Equal(110f + 10 + 20, setItem.Y);
+
+            var scaled = new DropDownMenu(DropDownMenu.TransitionState.Expanded, game.Solid(Color.White), new Vector2(100, 100), 10, new Rectangle(0, 0, 40, 40), new Rectangle(0, 0, 40, 40));
+            var first = new DropDownElement(0.5f, new Rectangle(0, 0, 200, 120), 1);
+            var second = new DropDownElement(0.5f, new Rectangle(0, 0, 200, 120), 2);
+            scaled.Add(first);
+            scaled.Add(second);
+            scaled.Update(GameFixture.Elapsed(0), new InputState());
+            Assert.Equal(100f + 20 - 50 - 2.5f, first.X);
+            Assert.Equal(110f + 10 + 60, first.Y);
+            Assert.Equal(first.Y + 10 + 60, second.Y);
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace Bunny.Tests.JalvoLor
 
         class List : VerticalScroll
         {
-            public List(GraphicsDevice graphics) : base(new Vector2(0, 0), 0, new Vector2(5, 5), 110, 200, Items(), graphics)
+            public List(GraphicsDevice graphics, int count = 10) : base(new Vector2(0, 0), 0, new Vector2(5, 5), 110, 200, Items(count), graphics)
             {
                 MaxSpeed = 1000; SpeedMultiplier = 10; Deacceleration = 0.9f;
                 scrollBar = Bar = new VBar(this);
@@ -63,7 +63,7 @@ namespace Bunny.Tests.JalvoLor
             public override void Draw(SpriteBatch spriteBatch) => spriteBatch.Draw(white, BarDestinationRectangle, Color.Lime);
         }
 
-        static ScrollElement[] Items() => Enumerable.Range(1, 10).Select(i => (ScrollElement)new Item(i)).ToArray();
+        static ScrollElement[] Items(int count = 10) => Enumerable.Range(1, count).Select(i => (ScrollElement)new Item(i)).ToArray();
 
         static InputState Gesture(GestureType type, float x, float y, float dx = 0, float dy = 0)
         {
@@ -100,6 +100,8 @@ namespace Bunny.Tests.JalvoLor
         {
             var list = new List(game.Device);
             var barTop = list.Bar.BarDestinationRectangle.Y;
+            Assert.True(list.Bar.Visible);
+            Assert.False(new List(game.Device, 3).Bar.Visible);
 
             list.Update(GameFixture.Elapsed(100), Gesture(GestureType.HorizontalDrag, 50, 30, 0, -40));
             list.Update(GameFixture.Elapsed(100), new InputState());

@@ -1,6 +1,6 @@
 /*
  * Turns microphone input into a loudness figure compared against a learned background level. The
- * singleton's constructor hooks the buffer event and starts recording, and each 100 ms buffer is
+ * singleton's constructor hooks the buffer event and starts recording, and each event's read is
  * reduced to a root-mean-square volume. For fifteen seconds that volume only trains Noise, and
  * then the handler stops the microphone. After Start is called again, each buffer sets the
  * reported volume and nudges Noise slowly, always within 125 to 8000.
@@ -82,7 +82,7 @@ namespace JalvoLor.Input
         {
             microphone.BufferReady += new EventHandler<EventArgs>(microphone_BufferReady);
             microphone.BufferDuration = TimeSpan.FromMilliseconds(100);
-            // Holds exactly one 100 ms buffer, which GetData fills on each event.
+            // Holds one 100 ms buffer; GetData fills as much of it as has been captured.
             buffer = new byte[microphone.GetSampleSizeInBytes(microphone.BufferDuration)];
             Noise = 0;
 
@@ -117,13 +117,13 @@ namespace JalvoLor.Input
             }
         }
 
-        private int GetVolumeFromBuffer()
+        private int GetVolumeFromBuffer(int count)
         {
             double total = 0;
             ushort lo, hi;
             short word;
 
-            for (int i = 0; i < buffer.Length - 1; i += 2)
+            for (int i = 0; i < count - 1; i += 2)
             {
                 lo = buffer[i];
                 hi = buffer[i + 1];
@@ -133,14 +133,13 @@ namespace JalvoLor.Input
                 total += (double)Math.Pow(word, 2);
             }
 
-            total /= (buffer.Length / 2.0);
+            total /= (count / 2.0);
             return (int)Math.Floor(Math.Sqrt(total));
         }
 
         private void microphone_BufferReady(object sender, EventArgs e)
         {
-            microphone.GetData(buffer);
-            int volume = GetVolumeFromBuffer();
+            int volume = GetVolumeFromBuffer(microphone.GetData(buffer));
 
             if (isSampling)
             {
@@ -149,8 +148,8 @@ namespace JalvoLor.Input
                     timer.Stop();
                     timer = null;
                     isSampling = false;
-                    // The early return skips the clamp below, but Stop clamps Noise itself.
-                    Stop();
+                    // Stops the microphone itself, so the learned Noise stays rather than Stop's rule.
+                    microphone.Stop();
                     return;
                 }
                 else

@@ -95,7 +95,7 @@ namespace JalvoLor.UI.DropDown
             // Centres the scaled element under the button, shifted left by half the scaled offset.
             // For example, with X 100, button 64, width 40, scale 1 and offset 10: 100 + 32 - 20 -
             // 5 gives 107.
-            element.X = this.position.X + collapseButtonSize / 2.0f - element.ActualWidth * element.Scale / 2.0f - elementsOffset * element.Scale / 2.0f;
+            element.X = this.position.X + collapseButtonSize / 2.0f - element.ActualWidth / 2.0f - elementsOffset * element.Scale / 2.0f;
             element.Y = this.position.Y;
             menuElements.Add(element);
         }
@@ -127,7 +127,7 @@ namespace JalvoLor.UI.DropDown
             var fraction = elapsedTransitionTime / TOTAL_TRANSITION_TIME;
             menuElements[elementIndex].Y = elementsOffset + this.position.Y +
                 fraction * (elementIndex + 1) *
-                    (elementsOffset + menuElements[elementIndex].ActualHeight * menuElements[elementIndex].Scale);
+                    (elementsOffset + menuElements[elementIndex].ActualHeight);
         }
 
         /// <summary>

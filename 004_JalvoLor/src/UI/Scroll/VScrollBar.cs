@@ -28,6 +28,7 @@ namespace JalvoLor.UI.Scroll
             barDestinationRectangle = new Rectangle();
             int margin = 7;
 
+            Visible = scrollArea.ScrollElementsHeight - scrollArea.Height > 0;
             if (scrollArea.ScrollElementsHeight - scrollArea.Height > 0)
             {
                 barDestinationRectangle.Width = margin;
