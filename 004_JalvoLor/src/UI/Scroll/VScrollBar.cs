@@ -29,7 +29,7 @@ namespace JalvoLor.UI.Scroll
             int margin = 7;
 
             Visible = scrollArea.ScrollElementsHeight - scrollArea.Height > 0;
-            if (scrollArea.ScrollElementsHeight - scrollArea.Height > 0)
+            if (Visible)
             {
                 barDestinationRectangle.Width = margin;
                 barDestinationRectangle.X = (int) (scrollArea.Right - barDestinationRectangle.Width);
