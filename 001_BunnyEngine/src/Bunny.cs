@@ -300,6 +300,11 @@ namespace BunnyEngine
                     skin.sub_meshes[i].texture = textCost;
                 }
             }
+            else
+            {
+                for (int i = 0; i < skin.sub_meshes.Length; i++)
+                    skin.sub_meshes[i].texture = texture;
+            }
             
         }
         
@@ -568,8 +573,7 @@ namespace BunnyEngine
             }
 
             RasterizerState rs_state = device.RasterizerState;
-            RasterizerState nocull_state = new RasterizerState();
-            nocull_state.CullMode = CullMode.None;
+            RasterizerState nocull_state = RasterizerState.CullNone;
             device.RasterizerState = nocull_state;
 
             Matrix tmp_view = view;

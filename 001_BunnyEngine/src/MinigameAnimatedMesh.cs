@@ -83,8 +83,7 @@ namespace BunnyEngine
         {        
         	// Backup the cull mode
 			RasterizerState backup = device.RasterizerState;
-			RasterizerState new_state = new RasterizerState();
-        	new_state.CullMode = CullMode.None;
+			RasterizerState new_state = RasterizerState.CullNone;
         	device.RasterizerState = new_state;
         
         	// Backup the blend state

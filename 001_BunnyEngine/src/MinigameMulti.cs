@@ -83,8 +83,7 @@ namespace BunnyEngine
         	
         	if (name_minigame=="piranha")
         	{
-        		RasterizerState new_state = new RasterizerState();
-	        	new_state.CullMode = CullMode.CullCounterClockwiseFace;
+        		RasterizerState new_state = RasterizerState.CullCounterClockwise;
 	        	device.RasterizerState = new_state;
         	}
         	

@@ -139,6 +139,9 @@ namespace Bunny.Tests.BunnyEngine
             bunny.putCostume(null, "Blue");
             var blue = At(Render(bunny), body);
             Assert.True(blue.B > 100 && blue.R < 50, blue.ToString());
+            // no body texture: the bare one again, not the one the unload disposed
+            bunny.putCostume(null, "");
+            Assert.Equal(At(full, body), At(Render(bunny), body));
 
             Fog.Enabled = true;
             Fog.Color = new Vector3(1, 0, 0);
