@@ -135,7 +135,7 @@ namespace Engine3D
 					return;
 				if (vb == null)
 					prepareVertexBuffer(device);
-				PrimitiveType primitive_type = PrimitiveType.TriangleList;
+				PrimitiveType primitive_type = header.isTriangleStrip() ? PrimitiveType.TriangleStrip : PrimitiveType.TriangleList;
 
 
 				// The texture is optional; without one, texturing is switched off and the effect
@@ -154,9 +154,9 @@ namespace Engine3D
 				effect.World = curr_mtx_frame*curr_yaw*local_world;
 				effect.CurrentTechnique.Passes[0].Apply();
 				device.SetVertexBuffer(vb);
-				// Vertices are drawn as a plain list, three per triangle; for example, 36 vertices
-				// give 12 triangles.
-				device.DrawPrimitives(primitive_type, 0, (int)(vertices.Length / 3));
+				// A list takes three vertices per triangle (36 vertices give 12 triangles), a strip
+				// one more per triangle after the first two (36 give 34).
+				device.DrawPrimitives(primitive_type, 0, header.isTriangleStrip() ? vertices.Length - 2 : (int)(vertices.Length / 3));
 			}
 
 			/// <summary>
@@ -343,6 +343,7 @@ namespace Engine3D
                 effect.World = prev_world;
 				sub_meshes[n].render(device, effect);
 			}
+            effect.World = prev_world;
 			if (ReverseTriangles == true)
 				device.RasterizerState = prev_rast;
 			if (NoneZTest == true)

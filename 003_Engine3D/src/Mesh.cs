@@ -107,7 +107,7 @@ namespace Engine3D
 				if (vb == null)
 					prepareVertexBuffer(device);
 
-				var primitive = PrimitiveType.TriangleList;
+				var primitive = header.isTriangleStrip() ? PrimitiveType.TriangleStrip : PrimitiveType.TriangleList;
 
 				if (texture != null)
 				{
@@ -119,11 +119,11 @@ namespace Engine3D
 
 				
 				effect.AmbientLightColor = ambient_color.ToVector3();
-				effect.World *= local_world; //this matrix is computed by the reader
+				effect.World = local_world * effect.World; //this matrix is computed by the reader
 				effect.CurrentTechnique.Passes[0].Apply();
 
 				device.SetVertexBuffer(vb);
-				device.DrawPrimitives(primitive, 0, vertices.Length / 3);
+				device.DrawPrimitives(primitive, 0, header.isTriangleStrip() ? vertices.Length - 2 : vertices.Length / 3);
 			}
 
 		};
@@ -140,6 +140,7 @@ namespace Engine3D
 				effect.World = old;
 				sub_meshes[i].render(device, effect);
 			}
+			effect.World = old;
 		}
 
 

@@ -92,7 +92,7 @@ namespace Engine3D
 				for (int j = 0; j < mesh.sub_meshes[i].header.numvtxs; ++j)
 				{
 					int jj = j;
-					if (order == 1)
+					if (order == 1 && j + 1 < mesh.sub_meshes[i].header.numvtxs)
 						jj = j + 1;
 					else if (order == 2) 
 					{

@@ -12,10 +12,12 @@ namespace Engine3D
         public static float point_size = 1.0f;
 
         private static BasicEffect effect;
+        private static VertexBuffer vb;
         
         public static void init(GraphicsDevice device)
         {
             effect = new BasicEffect(device);
+            vb = new VertexBuffer(device, typeof(VertexPositionColor), 6, BufferUsage.WriteOnly);
         }
 
         public static void renderPoint(GraphicsDevice device, Matrix world, Color color)
@@ -44,8 +46,6 @@ namespace Engine3D
                 v[i].Color = color;
             }
 
-            Type vtype = typeof(VertexPositionColor);
-            VertexBuffer vb = new VertexBuffer(device, vtype, v.Length, BufferUsage.WriteOnly);
             vb.SetData(v);
 
             device.SetVertexBuffer(vb);

@@ -22,6 +22,7 @@ namespace Engine3D
                 effect.World = static_world;
                 sub_meshes[i].render(device, effect);
             }
+            effect.World = static_world;
         }
 
         public void render(GraphicsDevice device, SkinnedEffect effect)
@@ -33,6 +34,7 @@ namespace Engine3D
                 effect.World = static_world;
                 sub_meshes[i].render(device, effect);
             }
+            effect.World = static_world;
         }
 
         public void render(GraphicsDevice device, Effect effect)
@@ -218,7 +220,7 @@ namespace Engine3D
                 if (vb == null)
                     prepareVertexBuffer(device);
 
-                PrimitiveType pt = PrimitiveType.TriangleList;
+                PrimitiveType pt = header.isTriangleStrip() ? PrimitiveType.TriangleStrip : PrimitiveType.TriangleList;
                 
                 if (texture != null)
                 {
@@ -238,7 +240,7 @@ namespace Engine3D
                 effect.CurrentTechnique.Passes[0].Apply();
 
                 device.SetVertexBuffer(vb);
-                device.DrawPrimitives(pt, 0, vertices.Length / 3);
+                device.DrawPrimitives(pt, 0, header.isTriangleStrip() ? vertices.Length - 2 : vertices.Length / 3);
             }
 
             public void render(GraphicsDevice device, SkinnedEffect effect)
@@ -248,7 +250,7 @@ namespace Engine3D
                 if (vb == null)
                     prepareVertexBuffer(device);
 
-                PrimitiveType pt = PrimitiveType.TriangleList;
+                PrimitiveType pt = header.isTriangleStrip() ? PrimitiveType.TriangleStrip : PrimitiveType.TriangleList;
 
                 if (texture != null)
                 {
@@ -259,11 +261,11 @@ namespace Engine3D
                 effect.DiffuseColor = Color.White.ToVector3();
                 effect.SpecularColor = Vector3.Zero;
                 effect.DirectionalLight0.Direction = Vector3.Down;
-                effect.World *= local_world;
+                effect.World = local_world * effect.World;
                 effect.CurrentTechnique.Passes[0].Apply();
 
                 device.SetVertexBuffer(vb);
-                device.DrawPrimitives(pt, 0, vertices.Length / 3);
+                device.DrawPrimitives(pt, 0, header.isTriangleStrip() ? vertices.Length - 2 : vertices.Length / 3);
             }
 
             public void render(GraphicsDevice device, Effect effect)
@@ -273,7 +275,7 @@ namespace Engine3D
                 if (vb == null)
                     prepareVertexBuffer(device);
 
-                PrimitiveType pt = PrimitiveType.TriangleList;
+                PrimitiveType pt = header.isTriangleStrip() ? PrimitiveType.TriangleStrip : PrimitiveType.TriangleList;
 
                 if (texture != null)
                 {
@@ -283,7 +285,7 @@ namespace Engine3D
                 effect.CurrentTechnique.Passes[0].Apply();
 
                 device.SetVertexBuffer(vb);
-                device.DrawPrimitives(pt, 0, vertices.Length / 3);
+                device.DrawPrimitives(pt, 0, header.isTriangleStrip() ? vertices.Length - 2 : vertices.Length / 3);
             }
         }
     }
@@ -398,7 +400,7 @@ namespace Engine3D
                     int idx = k;
                     if (skin_mesh.sub_meshes[i].header.has_skinning == 1 || from_max)
                     {
-                        if (mulc == 1)
+                        if (mulc == 1 && k + 1 < skin_mesh.sub_meshes[i].header.numvtxs)
                         {
                             idx = k + 1;
                         }
@@ -475,6 +477,15 @@ namespace Engine3D
                         skin_mesh.sub_meshes[i].vertices[idx].x = vv.X;
                         skin_mesh.sub_meshes[i].vertices[idx].y = vv.Y;
                         skin_mesh.sub_meshes[i].vertices[idx].z = vv.Z;
+
+                        Vector3 nn = new Vector3(
+                            skin_mesh.sub_meshes[i].vertices[idx].nx,
+                            skin_mesh.sub_meshes[i].vertices[idx].ny,
+                            skin_mesh.sub_meshes[i].vertices[idx].nz);
+                        nn = Vector3.Normalize(Vector3.TransformNormal(nn, mtx_global));
+                        skin_mesh.sub_meshes[i].vertices[idx].nx = nn.X;
+                        skin_mesh.sub_meshes[i].vertices[idx].ny = nn.Y;
+                        skin_mesh.sub_meshes[i].vertices[idx].nz = nn.Z;
                         
                     }
                     mulc++;

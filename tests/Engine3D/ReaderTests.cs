@@ -51,6 +51,11 @@ namespace Bunny.Tests.Engine3D
             Assert.Null(skin.getSubmeshByName("tail"));
             Assert.Equal(4f, skin.getCostumeBone(4).mtx.Translation.X);
             Assert.Null(skin.getCostumeBone(3));
+
+            // a global matrix that turns the mesh turns its normals too
+            Assets.SkinMesh("skin_turned_" + compressed, parts, Matrix.CreateRotationX(-MathHelper.PiOver2), compressed);
+            var turned = game.Content().Load<SkinMesh>("skin_turned_" + compressed).sub_meshes[0].vertices[0];
+            Near(Vector3.UnitY, new Vector3(turned.nx, turned.ny, turned.nz));
         }
 
         [Fact]

@@ -19,6 +19,12 @@ namespace Bunny.Tests.Engine3D
 
         static Color Centre(Color[] pixels) => pixels[32 * 64 + 32];
 
+        Color[] DrawUnculled(System.Action render) => game.Draw(() =>
+        {
+            game.Device.RasterizerState = RasterizerState.CullNone;
+            render();
+        });
+
         [Fact]
         public void MeshRenderDrawsItsSubMeshes()
         {
@@ -32,6 +38,23 @@ namespace Bunny.Tests.Engine3D
             });
 
             Assert.NotEqual(Color.Black, Centre(pixels));
+
+            // a strip of four vertices covers the whole square, not one triangle of it
+            var corners = new[] { new Vector3(-1, -1, 0), new Vector3(1, -1, 0), new Vector3(-1, 1, 0), new Vector3(1, 1, 0) };
+            Assets.Mesh("render_strip", new[] { new Assets.Part { Name = "strip", Primitive = 1, Triangles = corners } }, Vector3.Zero, Vector3.One, Vector3.Zero);
+            var strip = game.Content().Load<Mesh>("render_strip");
+            var square = DrawUnculled(() => strip.render(game.Device, Basic()));
+            Assert.NotEqual(Color.Black, square[40 * 64 + 24]);
+            Assert.NotEqual(Color.Black, square[24 * 64 + 40]);
+
+            // the part is placed first, then the world turns it: moved right, then turned a quarter, it stands above the centre
+            Assets.Mesh("render_moved", new[] { new Assets.Part { Name = "plate" } }, new Vector3(1.5f, 0, 0), Vector3.One, Vector3.Zero);
+            var moved = game.Content().Load<Mesh>("render_moved");
+            var turned = Basic();
+            turned.World = Matrix.CreateRotationZ(MathHelper.PiOver2);
+            var placed = DrawUnculled(() => moved.render(game.Device, turned));
+            Assert.NotEqual(Color.Black, placed[10 * 64 + 32]);
+            Assert.Equal(Color.Black, placed[32 * 64 + 55]);
         }
 
         [Fact]
@@ -52,6 +75,14 @@ namespace Bunny.Tests.Engine3D
             Assert.NotEqual(Color.Black, Centre(basic));
             Assert.NotEqual(Color.Black, Centre(skinned));
             Assert.Equal(skinned, again);
+
+            // the skinned effect too places the part before the world turns it
+            Assets.SkinMesh("render_skin_moved", new[] { new Assets.Part { Name = "body", Skinned = true, Transform = Matrix.CreateTranslation(1.5f, 0, 0) } }, Matrix.Identity, false);
+            var moved = game.Content().Load<SkinMesh>("render_skin_moved");
+            effect.World = Matrix.CreateRotationZ(MathHelper.PiOver2);
+            var placed = DrawUnculled(() => moved.render(game.Device, effect));
+            Assert.NotEqual(Color.Black, placed[10 * 64 + 32]);
+            Assert.Equal(Color.Black, placed[32 * 64 + 55]);
         }
 
         [Fact]

@@ -7,10 +7,11 @@ namespace Bunny.Tests
     /// <summary>Writes the Engine3D formats the tests load, in the layout each reader reads.</summary>
     public static class Assets
     {
-        /// <summary>One sub-mesh: a list of triangles, with normal (0,0,1) and texture coordinates (x, y).</summary>
+        /// <summary>One sub-mesh: a list (Primitive 0) or strip (1) of triangles, with normal (0,0,1) and texture coordinates (x, y).</summary>
         public class Part
         {
             public string Name;
+            public int Primitive;
             public Vector3[] Triangles = Quad(1);
             public Matrix Transform = Matrix.Identity;
             public bool Skinned;
@@ -41,14 +42,14 @@ namespace Bunny.Tests
             w.Write((uint)count);
         }
 
-        static void SubHeader(BinaryWriter w, string name, int vertices, int vertexSize, uint magic = 0x1689F2ABu)
+        static void SubHeader(BinaryWriter w, string name, int vertices, int vertexSize, uint magic = 0x1689F2ABu, int primitive = 0)
         {
             w.Write("SUBM".ToCharArray());
             w.WriteName(name, 64);
             w.Write(0u);
             w.Write(1u);
             w.Write(magic);
-            w.Write(0);
+            w.Write(primitive);
             w.Write(1);
             w.Write((uint)vertices);
             w.Write((uint)vertexSize);
@@ -116,7 +117,7 @@ namespace Bunny.Tests
                 Header(w, "MESH", 0xff858f0bu, parts.Length);
                 foreach (var part in parts)
                 {
-                    SubHeader(w, part.Name, part.Triangles.Length, 32);
+                    SubHeader(w, part.Name, part.Triangles.Length, 32, primitive: part.Primitive);
                     foreach (var v in new[] { translation, scale, rotation })
                     {
                         w.Write(v.X); w.Write(v.Y); w.Write(v.Z);
