@@ -82,6 +82,15 @@ namespace Bunny.Tests.JalvoLor
             button.Update(Touch(7, TouchLocationState.Pressed, 20, 20));
             Assert.Equal(Button.ButtonStatus.Up, button.Status);
             Assert.Equal(Color.Black, Draw(button.Draw)[30 * 100 + 30]);
+
+            // a finger lifted while the button is disabled does not keep it from the next press
+            button.Enabled = true;
+            button.Update(Touch(8, TouchLocationState.Pressed, 20, 20));
+            button.Enabled = false;
+            button.Update(Touch(8, TouchLocationState.Released, 20, 20));
+            button.Enabled = true;
+            button.Update(Touch(9, TouchLocationState.Pressed, 20, 20));
+            Assert.Equal(Button.ButtonStatus.Down, button.Status);
         }
 
         [Fact]
@@ -110,6 +119,11 @@ namespace Bunny.Tests.JalvoLor
             label.Text = new string('m', 30);
             int pieces = (int)Math.Ceiling(font.MeasureString(label.Text).X / width);
             Assert.InRange(label.LinesCount, pieces, pieces + 1);
+
+            // a glyph wider than the label goes on a line of its own
+            var narrow = System.Threading.Tasks.Task.Run(() => new Label(font, "mm", Color.White, new Rectangle(0, 0, 2, 100), 1f).LinesCount);
+            Assert.True(narrow.Wait(5000));
+            Assert.Equal(2, narrow.Result);
 
             label.Text = "one";
             foreach (var (alignment, left, right) in new[] { (Label.TextAlignment.Left, 0, width / 2), (Label.TextAlignment.Center, width / 4, width * 3 / 4), (Label.TextAlignment.Right, width / 2, width) })

@@ -83,8 +83,11 @@ namespace Bunny.Tests.JalvoLor
             Assert.Contains("LoggingScreen, TopScreen", console.ToString());
 
             log.Clear();
+            Xnb.Texture("screen_texture", 1, 1, Color.White);
+            var texture = top.Content.Load<Texture2D>("screen_texture");
             top.ExitScreen();
             Assert.Equal(new[] { "top unload" }, log);
+            Assert.True(texture.IsDisposed);
             Assert.Equal(GestureType.Tap, TouchPanel.EnabledGestures);
             Assert.Equal(new GameScreen[] { bottom }, manager.GetScreens());
             manager.UnloadContent();

@@ -122,6 +122,7 @@ namespace Bunny.Tests.JalvoLor
             var request = new RemoteURLRequest(url);
             request.AddParameter("a", 1);
             request.AddParameter("b", "x");
+            request.AddParameter("c", "a b&c=d+");
             var loaded = new TaskCompletionSource<(string, string)>();
             request.DataLoadedSuccess += (s, e) => loaded.TrySetResult((request.Response, new StreamReader(e.Data).ReadToEnd()));
             request.DataLoadedFailure += () => loaded.TrySetResult((null, null));
@@ -130,7 +131,7 @@ namespace Bunny.Tests.JalvoLor
 
             Assert.True(loaded.Task.Wait(10000));
             Assert.Equal(("done!", "done!"), loaded.Task.Result);
-            Assert.Equal("a=1&b=x application/x-www-form-urlencoded", received.Result);
+            Assert.Equal("a=1&b=x&c=a+b%26c%3Dd%2B application/x-www-form-urlencoded", received.Result);
 
             (url, _) = Serve(500, "broken");
             var failing = new RemoteURLRequest(url);
@@ -158,11 +159,12 @@ namespace Bunny.Tests.JalvoLor
         [Fact]
         public void VideoFeedIsReadIntoMetadata()
         {
-            var feed = Load(200, "{\"feed\":{\"entry\":[" + string.Format(Entry, 1) + "," + string.Format(Entry, 2) + "]}}");
+            var feed = Load(200, "{\"feed\":{\"entry\":[" + string.Format(Entry, 1) + "," + string.Format(Entry, 2) + "," + string.Format(Entry.Replace("&feature=youtube_gdata", ""), 3) + "]}}");
             Assert.True(feed.Wait(10000));
             var (videos, ok) = feed.Result;
             Assert.True(ok);
-            Assert.Equal(2, videos.Count);
+            Assert.Equal(3, videos.Count);
+            Assert.Equal("id3", videos[2].VideoID);
             var second = videos[1];
             Assert.Equal(("id2", "Video 2", "2012-02-01", "About 2"), (second.VideoID, second.Title, second.PublishingDate, second.Description));
             Assert.Equal(("http://127.0.0.1/2.jpg", "00:00:02", "http://127.0.0.1/watch?v=id2&feature=youtube_gdata"), (second.ThumbnailURL, second.Duration, second.VideoURL));

@@ -9,8 +9,8 @@ namespace JalvoLor.Audio
 	/// Tracks sound-effect instances and background music through one lazily created instance.
 	/// Sound starts off, and while it is off PlaySound and PlayMusic do nothing. Turning sound off
 	/// stops the music and stops and disposes every tracked effect. Update is meant to run every
-	/// frame: it drops finished instances from the list and calls FrameworkDispatcher.Update, which
-	/// XNA audio needs to be called regularly.
+	/// frame: it disposes finished instances, drops them from the list and calls
+	/// FrameworkDispatcher.Update, which XNA audio needs to be called regularly.
 	/// </summary>
 	public class AudioManager
 	{
@@ -81,6 +81,7 @@ namespace JalvoLor.Audio
                     // itself, its Next is null, and the loop ends.
                     if (current.Value.IsDisposed || current.Value.State == SoundState.Stopped)
                     {
+                        current.Value.Dispose();
                         if (soundsList.Count > 1)
                         {
                             current.Value = soundsList.Last.Value;
@@ -124,7 +125,7 @@ namespace JalvoLor.Audio
 			if (SoundOn)
             {
 				// The caller gets the instance for direct control, but it stays in the list and is
-				// disposed by StopSounds.
+				// disposed by StopSounds, or by Update once it has stopped.
 				sfxInstance = sfx.CreateInstance();
 				sfxInstance.Play();
 				soundsList.AddLast(sfxInstance);

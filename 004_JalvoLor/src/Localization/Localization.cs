@@ -69,6 +69,7 @@ namespace JalvoLor.Localization {
         private void LoadXML() {
             var stream = TitleContainer.OpenStream(XMLForCurrentCulture());
             var document = XDocument.Load(stream);
+            stream.Dispose();
             localizedTexts = new LocalizedText[document.Descendants("Text").Count()];
 
             // Every Text element needs both an id and a text attribute; a missing one makes Value

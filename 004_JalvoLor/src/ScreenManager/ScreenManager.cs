@@ -194,6 +194,7 @@ namespace JalvoLor.ScreenManager
             if (isInitialized)
             {
                 screen.Unload();
+                screen.Content.Unload();
             }
 
             screens.Remove(screen);

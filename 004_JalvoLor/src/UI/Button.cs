@@ -78,8 +78,8 @@ namespace JalvoLor.UI {
         }
 
         /// <summary>
-        /// Turning this off freezes Status and touchID at their last values, because Update skips
-        /// all work.
+        /// Turning this off forgets the held finger, since Update skips all work and would miss its
+        /// lift; Status keeps its last value.
         /// </summary>
         public bool Enabled
         {
@@ -90,6 +90,7 @@ namespace JalvoLor.UI {
             set
             {
                 enabled = value;
+                if (!value) touchID = 0;
             }
         }
 

@@ -204,7 +204,7 @@ namespace JalvoLor.UI
                     while (currentWord.Length > 0)
                     {
                         nextLine.Append(currentWord[0]);
-                        if ((font.MeasureString(nextLine).X * scale) < Width)
+                        if ((font.MeasureString(nextLine).X * scale) < Width || nextLine.Length == 1)
                         {
                             currentWord.Remove(0, 1);
                         }

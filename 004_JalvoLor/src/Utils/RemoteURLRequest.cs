@@ -3,7 +3,7 @@
  * Parameters gather in two parallel lists. SendPost starts a thread that only begins the
  * asynchronous request. The request-stream callback writes the parameters. The response callback
  * stores the body text in Response and raises DataLoadedSuccess, or raises DataLoadedFailure if
- * anything in that callback throws. Both events are raised on a network callback thread, not on
+ * anything in either callback throws. Both events are raised on a network callback thread, not on
  * the caller's thread.
  */
 using System;
@@ -73,8 +73,8 @@ namespace JalvoLor.Utils {
         /// <param name="name">parameter name</param>
         /// <param name="value">parameter value</param>
         public void AddParameter(string name, float value) {
-            // float.ToString uses the current culture, so 1.5 is sent as "1,5" on a French device.
-            AddParameter(name, value.ToString());
+            // Written with the invariant culture, so 1.5 is sent as "1.5" on a French device too.
+            AddParameter(name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -107,24 +107,32 @@ namespace JalvoLor.Utils {
         /// </summary>
         /// <param name="asynchronousResult"></param>
         private void GetReqeustStreamCallback(IAsyncResult asynchronousResult) {
-            // get the parameters for the POST request
-            var webRequest = (HttpWebRequest)asynchronousResult.AsyncState;
-            var postStream = webRequest.EndGetRequestStream(asynchronousResult);
-            // parameters splitted by "&"
-            var data = "";
-            for (int i = 0; i < paramNames.Count; i++) {
-                // The separator goes only between pairs, so a=1 and b=x become "a=1&b=x"; with no
-                // parameters, the body is empty.
-                if (i > 0) data += "&";
-                data += paramNames[i] + "=" + paramValues[i];
+            try {
+                // get the parameters for the POST request
+                var webRequest = (HttpWebRequest)asynchronousResult.AsyncState;
+                var postStream = webRequest.EndGetRequestStream(asynchronousResult);
+                // parameters splitted by "&"
+                var data = "";
+                for (int i = 0; i < paramNames.Count; i++) {
+                    // The separator goes only between pairs, so a=1 and b=x become "a=1&b=x"; with
+                    // no parameters, the body is empty. Names and values are form-encoded, so
+                    // "a b&c" is sent as "a+b%26c".
+                    if (i > 0) data += "&";
+                    data += WebUtility.UrlEncode(paramNames[i]) + "=" + WebUtility.UrlEncode(paramValues[i]);
+                }
+                // encode into UTF-8
+                var byteArray = Encoding.UTF8.GetBytes(data);
+                postStream.Write(byteArray, 0, byteArray.Length);
+                // close the openned stream
+                postStream.Close();
+                // send the POST request handling data as UTF-8
+                webRequest.BeginGetResponse(GetResponseCallback, webRequest);
+            } catch (Exception) {
+                // opening or writing the request stream failed, e.g. with no network
+                if (DataLoadedFailure != null) {
+                    DataLoadedFailure();
+                }
             }
-            // encode into UTF-8
-            var byteArray = Encoding.UTF8.GetBytes(data);
-            postStream.Write(byteArray, 0, byteArray.Length);
-            // close the openned stream
-            postStream.Close();
-            // send the POST request handling data as UTF-8
-            webRequest.BeginGetResponse(GetResponseCallback, webRequest);
         }
 
         /// <summary>
@@ -132,13 +140,14 @@ namespace JalvoLor.Utils {
         /// </summary>
         /// <param name="asynchronousResult">the POST response</param>
         private void GetResponseCallback(IAsyncResult asynchronousResult) {
-            // Only the response side is covered, so failures while opening or writing the request
-            // stream never raise DataLoadedFailure.
+            // Failures while opening or writing the request stream raise DataLoadedFailure in
+            // GetReqeustStreamCallback.
+            HttpWebResponse httpWebResponse = null;
             try {
                 // retrieve the webrequest object from HttpWebRequest
                 var webRequest = (HttpWebRequest)asynchronousResult.AsyncState;
                 // Create the request's response.
-                var httpWebResponse = (HttpWebResponse)webRequest.EndGetResponse(asynchronousResult);
+                httpWebResponse = (HttpWebResponse)webRequest.EndGetResponse(asynchronousResult);
                 // Create the response Stream from network
                 var stream = httpWebResponse.GetResponseStream();
                 // read the stream
@@ -163,6 +172,8 @@ namespace JalvoLor.Utils {
                     }
                 }
             } catch (Exception) {
+                // closing the response also closes its stream
+                if (httpWebResponse != null) httpWebResponse.Close();
                 // raise the loading error event if there are any subscribers for this
                 if (DataLoadedFailure != null) {
                     // Any error, including the WebException that EndGetResponse throws for an

@@ -19,14 +19,15 @@ namespace JalvoLor.Utils.Youtube
         public void GetYoutubeChannelMetadata(Uri URL)
         {
             WebClient wc = new WebClient(); // novi klijent
-            wc.DownloadStringAsync(URL); // spremi string
             wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_DownloadStringCompleted);
+            wc.DownloadStringAsync(URL); // spremi string
         }
 
         private void wc_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             if (e.Error == null) // ako nema greške
             {
+                bool parsed = false;
                 try // provjeri se radi
                 {
                     // deserijalizacija teksta u metapodatke o videu
@@ -43,7 +44,8 @@ namespace JalvoLor.Utils.Youtube
                         // video ID
                         metadata.VideoID = entry[i]["media$group"]["media$player"][0]["url"].ToString(); // Podaj metapodatak
                         metadata.VideoID = metadata.VideoID.Substring(metadata.VideoID.IndexOf("v=") + 2); // Obriši prefiks do v=
-                        metadata.VideoID = metadata.VideoID.Substring(0, metadata.VideoID.IndexOf("&feature")); // Obriši sufiks od &feature
+                        if (metadata.VideoID.Contains("&feature"))
+                            metadata.VideoID = metadata.VideoID.Substring(0, metadata.VideoID.IndexOf("&feature")); // Obriši sufiks od &feature
 
                         // datum postavljanja videa
                         metadata.PublishingDate = entry[i]["published"]["$t"].ToString(); // videov atribut “publishing date” postavi na čisti podatak
@@ -68,13 +70,14 @@ namespace JalvoLor.Utils.Youtube
 
                     }
 
+                    parsed = true;
                     // ako se iko prijavio kao poslušalac
                     if (DataLoadedSuccess != null) // sigurnosti radi
                     {
                         DataLoadedSuccess(this, new YoutubeEventArgs(data)); // pozovi fju
                     }
                 }
-                catch
+                catch when (!parsed)
                 {
                     // ako se iko prijavio kao poslušalac
                     if (DataLoadedFailure != null) // sigurnosti radi
