@@ -12,12 +12,12 @@ namespace BunnyIntermediateRuntime.Storage
 
         public override int GetHashCode()
         {
-            return this.VideoID.GetHashCode();
+            return this.VideoID == null ? 0 : this.VideoID.GetHashCode();
         }
 
 		public override bool Equals(object obj) 
 		{
-			return (obj as YoutubeVideoMetadata) != null && (obj as YoutubeVideoMetadata).GetHashCode() == GetHashCode();
+			return (obj as YoutubeVideoMetadata) != null && (obj as YoutubeVideoMetadata).VideoID == VideoID;
 		}
     }
 }
