@@ -394,20 +394,20 @@ namespace Engine3D
                 // start of data blocks
                 skin_mesh.sub_meshes[i].vertices = new SkinMesh.SkinSubMesh.TVertex[skin_mesh.sub_meshes[i].header.numvtxs];
 
-                int mulc = 0;
+                int order = 0;
                 for (int k = 0; k < skin_mesh.sub_meshes[i].header.numvtxs; ++k)
                 {
                     int idx = k;
                     if (skin_mesh.sub_meshes[i].header.has_skinning == 1 || from_max)
                     {
-                        if (mulc == 1 && k + 1 < skin_mesh.sub_meshes[i].header.numvtxs)
+                        if (order == 1 && k + 1 < skin_mesh.sub_meshes[i].header.numvtxs)
                         {
                             idx = k + 1;
                         }
-                        else if (mulc == 2)
+                        else if (order == 2)
                         {
                             idx = k - 1;
-                            mulc = -1;
+                            order = -1;
                         }
                     }
                     {
@@ -488,7 +488,7 @@ namespace Engine3D
                         skin_mesh.sub_meshes[i].vertices[idx].nz = nn.Z;
                         
                     }
-                    mulc++;
+                    order++;
                 }
 
                 if (skin_mesh.sub_meshes[i].header.type_mesh == (int)SkinMesh.SkinSubMesh.THeader.TTypeMesh.COSTUME_MESH)

@@ -99,14 +99,14 @@ namespace JalvoLor.Utils {
             webRequest.ContentType = "application/x-www-form-urlencoded";
             // Returns at once; the request body is written later in the callback, on another
             // thread.
-            webRequest.BeginGetRequestStream(GetReqeustStreamCallback, webRequest);
+            webRequest.BeginGetRequestStream(GetRequestStreamCallback, webRequest);
         }
 
         /// <summary>
         /// Callback function when webrequest completed
         /// </summary>
         /// <param name="asynchronousResult"></param>
-        private void GetReqeustStreamCallback(IAsyncResult asynchronousResult) {
+        private void GetRequestStreamCallback(IAsyncResult asynchronousResult) {
             try {
                 // get the parameters for the POST request
                 var webRequest = (HttpWebRequest)asynchronousResult.AsyncState;
@@ -141,7 +141,7 @@ namespace JalvoLor.Utils {
         /// <param name="asynchronousResult">the POST response</param>
         private void GetResponseCallback(IAsyncResult asynchronousResult) {
             // Failures while opening or writing the request stream raise DataLoadedFailure in
-            // GetReqeustStreamCallback.
+            // GetRequestStreamCallback.
             HttpWebResponse httpWebResponse = null;
             try {
                 // retrieve the webrequest object from HttpWebRequest
