@@ -39,7 +39,7 @@ namespace BunnyIntermediateRuntime.Storage.Moves
         {
             get
             {
-                return 15;
+                return (int)InteractionMove.Count;
             }
         }
 
@@ -70,8 +70,8 @@ namespace BunnyIntermediateRuntime.Storage.Moves
         /// </summary>
         public static InteractionSaveState InitializeDefault()
         {
-            List<bool> movesList = new List<bool>(15);
-            for (int i = 0; i < 15; i++)
+            List<bool> movesList = new List<bool>((int)InteractionMove.Count);
+            for (int i = 0; i < (int)InteractionMove.Count; i++)
             {
                 movesList.Add(false);
             }
@@ -83,7 +83,7 @@ namespace BunnyIntermediateRuntime.Storage.Moves
         public bool CheckNewInteractionMove(InteractionMove move)
         {
             int idx = (int)move;
-            if (idx >= 15)
+            if (idx >= (int)InteractionMove.Count)
                 return false;
 
             if (!StatesList[idx])

@@ -27,7 +27,7 @@ namespace BunnyIntermediateRuntime.Storage.Moves
         {
             get
             {
-                return 19;
+                return (int)MinigameEnum.Count;
             }
         }
 

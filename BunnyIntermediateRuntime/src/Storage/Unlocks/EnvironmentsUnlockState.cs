@@ -31,7 +31,7 @@ namespace BunnyIntermediateRuntime.Storage.Unlocks
 
             UnlockedStates = new List<bool>(new bool[ENVIRONMENT_COUNT]);
             this.UnlockEnvironment(0);
-            for (int i = 3; i < 8; ++i)
+            for (int i = 3; i < ENVIRONMENT_COUNT; ++i)
                 UnlockEnvironment(i);
 
             //Environments 1 and 2 start locked
