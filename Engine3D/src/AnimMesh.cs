@@ -123,9 +123,7 @@ namespace Engine3D
 			/// </summary>
 			public void prepareVertexBuffer(GraphicsDevice device)
 			{
-				System.Type vtx_type;
-				vtx_type = typeof(VertexPositionNormalTexture);
-				vb = new VertexBuffer(device, vtx_type, vertices.Length, BufferUsage.WriteOnly);
+				vb = new VertexBuffer(device, typeof(VertexPositionNormalTexture), vertices.Length, BufferUsage.WriteOnly);
 				vb.SetData<TVertex>(vertices);
 			}
 
@@ -156,7 +154,7 @@ namespace Engine3D
 				device.SetVertexBuffer(vb);
 				// A list takes three vertices per triangle (36 vertices give 12 triangles), a strip
 				// one more per triangle after the first two (36 give 34).
-				device.DrawPrimitives(primitive_type, 0, header.isTriangleStrip() ? vertices.Length - 2 : (int)(vertices.Length / 3));
+				device.DrawPrimitives(primitive_type, 0, header.isTriangleStrip() ? vertices.Length - 2 : vertices.Length / 3);
 			}
 
 			/// <summary>
@@ -193,9 +191,7 @@ namespace Engine3D
 			private void updateFrame(int frame)
 			{
 				curr_frame = frame;
-				int idx = (int)(curr_frame);
-				TTransform mtx = raw_transforms[idx];
-				curr_mtx_frame = mtx.mtx;
+				curr_mtx_frame = raw_transforms[curr_frame].mtx;
 			}
 			private float life;
 			public void update(float elapsed)
@@ -238,9 +234,7 @@ namespace Engine3D
 				enable = true;
 				time = 0.0f;
 				curr_frame = 0;
-				int idx = (int)(curr_frame);
-				TTransform mtx = raw_transforms[idx];
-				curr_mtx_frame = mtx.mtx;
+				curr_mtx_frame = raw_transforms[curr_frame].mtx;
 			}
 			public void stop()
 			{

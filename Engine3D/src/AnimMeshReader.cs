@@ -25,8 +25,7 @@ namespace Engine3D
 			if (compressed == true)
 			{
 				int compressed_length = reader.ReadInt32();
-				byte[] compressed_buffer = new byte[compressed_length];
-				compressed_buffer = reader.ReadBytes(compressed_length);
+				byte[] compressed_buffer = reader.ReadBytes(compressed_length);
 				Lzf.LZF lzf = new Lzf.LZF();
 				// Decompress writes into the buffer sized by original_length above.
 				lzf.Decompress(compressed_buffer, compressed_length, uncompressed, original_length);
@@ -35,7 +34,7 @@ namespace Engine3D
 			{
 				// This length is read only to step past the field; the raw payload is
 				// original_length bytes.
-				int compressed_length2 = reader.ReadInt32();
+				reader.ReadInt32();
 				uncompressed = reader.ReadBytes(original_length);
 			}
 			System.IO.MemoryStream str = new MemoryStream(uncompressed);

@@ -151,14 +151,13 @@ namespace Engine3D
 			if (compressed == true)
 			{
 				int compressed_length = reader.ReadInt32();
-				byte[] compressed_buffer = new byte[compressed_length];
-				compressed_buffer = reader.ReadBytes(compressed_length);
+				byte[] compressed_buffer = reader.ReadBytes(compressed_length);
 				Lzf.LZF lzf = new Lzf.LZF();
 				lzf.Decompress(compressed_buffer, compressed_length, uncompressed, original_length);
 			}
 			else
 			{
-				int compressed_length2 = reader.ReadInt32();
+				reader.ReadInt32();
 				uncompressed = reader.ReadBytes(original_length);
 			}
 			System.IO.MemoryStream str = new System.IO.MemoryStream(uncompressed);

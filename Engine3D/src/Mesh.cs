@@ -94,8 +94,7 @@ namespace Engine3D
 
 			public void prepareVertexBuffer(GraphicsDevice device)
 			{
-				Type type_of_vertex = typeof(Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture);
-				vb = new VertexBuffer(device, type_of_vertex, vertices.Length, BufferUsage.WriteOnly );
+				vb = new VertexBuffer(device, typeof(VertexPositionNormalTexture), vertices.Length, BufferUsage.WriteOnly );
 				vb.SetData<SubMesh.TVertex>(vertices);
 			}
 

@@ -18,8 +18,7 @@ namespace Engine3D
 			if (compressed)
 			{
 				int compressedSize = reader.ReadInt32();
-				byte[] compressedBuffer = new byte[compressedSize];
-				compressedBuffer = reader.ReadBytes(compressedSize);
+				byte[] compressedBuffer = reader.ReadBytes(compressedSize);
 
 				////decompress
 				Lzf.LZF lzf = new Lzf.LZF();
@@ -28,7 +27,7 @@ namespace Engine3D
 			else
 			{
 				//sizes are the same so continue
-				int buffer_size = reader.ReadInt32();
+				reader.ReadInt32();
 				uncompressedBuffer = reader.ReadBytes(uncompressedSize);
 			}
 
@@ -74,16 +73,14 @@ namespace Engine3D
 				Matrix mt = Matrix.CreateTranslation( new Vector3( mesh.sub_meshes[i].transform.x, mesh.sub_meshes[i].transform.y, mesh.sub_meshes[i].transform.z) );
 				Matrix mscale = Matrix.CreateScale( new Vector3( mesh.sub_meshes[i].transform.sx, mesh.sub_meshes[i].transform.sy, mesh.sub_meshes[i].transform.sz) );
 
-				Matrix mr = Matrix.Identity;
 				Matrix rotX = Matrix.CreateRotationX(mesh.sub_meshes[i].transform.rx);
                 Matrix rotY = Matrix.CreateRotationY(mesh.sub_meshes[i].transform.ry);
                 Matrix rotZ = Matrix.CreateRotationZ(mesh.sub_meshes[i].transform.rz);
-				mr = rotX * rotY * rotZ;
+				Matrix mr = rotX * rotY * rotZ;
                 
 
 
-				Matrix world = mscale * mr * mt;
-				mesh.sub_meshes[i].local_world = world;
+				mesh.sub_meshes[i].local_world = mscale * mr * mt;
 				
 				//Now read the whole stuff of the vertices and faces
 				mesh.sub_meshes[i].vertices = new Mesh.SubMesh.TVertex [ mesh.sub_meshes[i].header.numvtxs ];

@@ -35,30 +35,28 @@ namespace Engine3D
 			{
 				life += elapsed;
 
-				float duration_to_use = duration;
-
-				if (life > duration_to_use)
+				if (life > duration)
 				{
 					if (type == TTypeAnim.ACTION )
 					{
-						life = duration_to_use; //esto es para dejar congelada la ultima frame en las acciones
+						life = duration; //esto es para dejar congelada la ultima frame en las acciones
 					}
 					else
 					{
 						//clamp the life
-						life -= duration_to_use;
+						life -= duration;
 					}
 				}
 				else
 				{
-					if (type == TTypeAnim.ACTION && life + blend_out >= duration_to_use)
+					if (type == TTypeAnim.ACTION && life + blend_out >= duration)
 					{
 						state = TStateAnim.GOING_OUT;
-						out_time = duration_to_use - life;
+						out_time = duration - life;
 					}
 				}
 
-				frame = (int)((float)(anim.header.nframes - 1)*((float)life / (float)duration_to_use));
+				frame = (int)((float)(anim.header.nframes - 1)*(life / duration));
 				anim.updateFrame(frame);
 
 				weight = 1.0f;
@@ -70,13 +68,13 @@ namespace Engine3D
 					}
 					else
 					{
-						weight = (float)life / (float)blend_in;
+						weight = life / blend_in;
 					}
 				}
 				else if (state == TStateAnim.GOING_OUT)
 				{
 					out_time -= elapsed;
-					weight = (float)out_time / (float)blend_out;
+					weight = out_time / blend_out;
 				}
 			}
 		  }
@@ -156,8 +154,7 @@ namespace Engine3D
             ai.blend_out = blend_out;
             ai.type = TTypeAnim.ACTION;
 
-            float duration = (float)anim.header.nframes / (float)keyframesPerSecond;
-				  ai.duration = duration;
+            ai.duration = (float)anim.header.nframes / keyframesPerSecond;
 
             anims.Add(ai);
 
@@ -196,8 +193,7 @@ namespace Engine3D
             ai.blend_out = blend_out;
             ai.type = TTypeAnim.CYCLE;
 
-            float duration = (float)anim.header.nframes / (float)keyframesPerSecond;
-				  ai.duration = duration;
+            ai.duration = (float)anim.header.nframes / keyframesPerSecond;
 
             anims.Add(ai);
 

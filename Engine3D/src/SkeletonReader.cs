@@ -8,8 +8,6 @@ namespace Engine3D
     {
         protected override Skeleton Read(ContentReader reader, Skeleton existingInstance)
         {
-            Matrix mr = Matrix.CreateRotationX(-Microsoft.Xna.Framework.MathHelper.PiOver2);
-
             Skeleton skeleton = new Skeleton();            
 
 			bool compressed = reader.ReadBoolean();
@@ -20,8 +18,7 @@ namespace Engine3D
 			if (compressed)
 			{
 				int compressedSize = reader.ReadInt32();
-				byte[] compressedBuffer = new byte[compressedSize];
-				compressedBuffer = reader.ReadBytes(compressedSize);
+				byte[] compressedBuffer = reader.ReadBytes(compressedSize);
 
 				////decompress
 				Lzf.LZF lzf = new Lzf.LZF();
@@ -30,7 +27,7 @@ namespace Engine3D
 			else
 			{
 				//sizes are the same so continue
-				int buffer_size = reader.ReadInt32();
+				reader.ReadInt32();
 				uncompressedBuffer = reader.ReadBytes(uncompressedSize);
 			}
 

@@ -208,8 +208,7 @@ namespace Engine3D
 
             public void prepareVertexBuffer(GraphicsDevice device)
             {
-                Type vtype = typeof(TVertex);
-                vb = new VertexBuffer(device, vtype, vertices.Length, BufferUsage.WriteOnly);
+                vb = new VertexBuffer(device, typeof(TVertex), vertices.Length, BufferUsage.WriteOnly);
                 vb.SetData<TVertex>(vertices);
             }
 
@@ -329,8 +328,7 @@ namespace Engine3D
             if (do_compression)
             {
                 int size_compressed = reader.ReadInt32();
-                byte[] compressed_stream = new byte[size_compressed];
-                compressed_stream = reader.ReadBytes(size_compressed);
+                byte[] compressed_stream = reader.ReadBytes(size_compressed);
 
                 Lzf.LZF lzf = new Lzf.LZF();
                 lzf.Decompress(compressed_stream, size_compressed, stream, size_of_stream);

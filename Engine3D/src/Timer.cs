@@ -22,7 +22,7 @@ namespace Engine3D
 				TTimerKey tkey;
 				tkey.name = current_key;
 				// Whole milliseconds divided by 1000; for example, 1500 gives 1.5.
-				tkey.elapsed = (float)(watch.ElapsedMilliseconds / 1000.0f);
+				tkey.elapsed = watch.ElapsedMilliseconds / 1000.0f;
 				timers.Add(tkey);
 				watch.Stop(); watch.Reset();
 			}
@@ -35,7 +35,7 @@ namespace Engine3D
 			{
 				TTimerKey tkey;
 				tkey.name = current_key;
-				tkey.elapsed = (float)(watch.ElapsedMilliseconds / 1000.0f);
+				tkey.elapsed = watch.ElapsedMilliseconds / 1000.0f;
 				timers.Add(tkey);
 			}
 			// An empty key marks that no span is running.
