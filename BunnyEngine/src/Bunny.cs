@@ -573,10 +573,7 @@ namespace BunnyEngine
             }
 
             RasterizerState rs_state = device.RasterizerState;
-            RasterizerState nocull_state = RasterizerState.CullNone;
-            device.RasterizerState = nocull_state;
-
-            Matrix tmp_view = view;
+            device.RasterizerState = RasterizerState.CullNone;
 
             renderSkinMesh(device, world, view, proj, skin, bones, mixer);
 
@@ -620,7 +617,7 @@ namespace BunnyEngine
                     mtx_tras_sombra = world * Matrix.CreateTranslation(pos_z0);
                 }
 
-                renderShadow(device, mtx_tras_sombra, tmp_view, aproj);
+                renderShadow(device, mtx_tras_sombra, view, aproj);
             }
             device.RasterizerState = rs_state;
         }//fin funcion render
@@ -756,7 +753,7 @@ namespace BunnyEngine
                     else
                         sphereMesh = new BoundingSphere(((minigame as MinigameMulti).minigames[(minigame as MinigameMulti).minigames.Length - 1].mixer_minigame.pose_meshes[meshId].Translation), radiusMesh);
 
-                    return rayFromMouseToInfinite.Intersects(sphereMesh) != null; ;
+                    return rayFromMouseToInfinite.Intersects(sphereMesh) != null;
                 }
             }
 

@@ -83,8 +83,7 @@ namespace BunnyEngine
         {        
         	// Backup the cull mode
 			RasterizerState backup = device.RasterizerState;
-			RasterizerState new_state = RasterizerState.CullNone;
-        	device.RasterizerState = new_state;
+        	device.RasterizerState = RasterizerState.CullNone;
         
         	// Backup the blend state
 			BlendState backup_blend = device.BlendState;

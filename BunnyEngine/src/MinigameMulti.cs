@@ -83,8 +83,7 @@ namespace BunnyEngine
         	
         	if (name_minigame=="piranha")
         	{
-        		RasterizerState new_state = RasterizerState.CullCounterClockwise;
-	        	device.RasterizerState = new_state;
+	        	device.RasterizerState = RasterizerState.CullCounterClockwise;
         	}
         	
 			for (int i = 0; i < minigames.Length; i++)
