@@ -86,7 +86,7 @@ namespace JalvoLor.Input
                    
                     Vector3 calculatedCenter = new Vector3(minX.X + (maxX.X - minX.X)/2, min.Y + (max.Y - min.Y)/2, 0);
 
-                    float averageRadius = (float)Math.Abs(Vector3.Distance(calculatedCenter, m_FirstTouch));
+                    float averageRadius = Math.Abs(Vector3.Distance(calculatedCenter, m_FirstTouch));
 
                     if (averageRadius < 30.0f)
                         return false;
@@ -101,7 +101,7 @@ namespace JalvoLor.Input
 
                     foreach (Vector3 item in m_Points)
                     {
-                        float currentRadius = (float)Math.Abs(Vector3.Distance(calculatedCenter, item));
+                        float currentRadius = Math.Abs(Vector3.Distance(calculatedCenter, item));
 
                         // Check if radius constant
                         if ((currentRadius < minRadius) || (currentRadius > maxRadius))

@@ -130,7 +130,7 @@ namespace JalvoLor.Input
                 // Joins two bytes into a signed 16-bit little-endian sample; samples 3 and -4 give
                 // (9 + 16) / 2 = 12.5, root 3.5, floored to 3.
                 word = (short)(lo | (hi << 8));
-                total += (double)Math.Pow(word, 2);
+                total += Math.Pow(word, 2);
             }
 
             total /= (count / 2.0);

@@ -70,8 +70,6 @@ namespace JalvoLor.Localization {
             var stream = TitleContainer.OpenStream(XMLForCurrentCulture());
             var document = XDocument.Load(stream);
             stream.Dispose();
-            localizedTexts = new LocalizedText[document.Descendants("Text").Count()];
-
             // Every Text element needs both an id and a text attribute; a missing one makes Value
             // throw a NullReferenceException.
             localizedTexts = document.Descendants("Text").Select(text => new LocalizedText() { Id = text.Attribute("id").Value, Text = text.Attribute("text").Value }).ToArray();
@@ -106,7 +104,7 @@ namespace JalvoLor.Localization {
                 return spriteSheet.SourceRectangle(sourceRectangleName);
             }
             else {
-                return spriteSheet.SourceRectangle(parentFolder + "_" + (CurrentLanguage.English).ToString());
+                return spriteSheet.SourceRectangle(parentFolder + "_" + CurrentLanguage.English.ToString());
             }
         }
     }

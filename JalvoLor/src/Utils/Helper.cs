@@ -115,7 +115,7 @@ namespace JalvoLor.Utils {
             // the cosine, and Acos turns it into radians between 0 and pi. Example: (1,0) against
             // (0,1) gives 0/(1*1) = 0, and Acos(0) = pi/2. A zero-length line divides by zero, and
             // the result is NaN.
-            float inner_prod = (float)(Math.Acos((dx1 * dx2 + dy1 * dy2) / (Math.Sqrt((double)(dx1 * dx1 + dy1 * dy1)) * Math.Sqrt((double)(dx2 * dx2 + dy2 * dy2)))));
+            float inner_prod = (float)(Math.Acos((dx1 * dx2 + dy1 * dy2) / (Math.Sqrt(dx1 * dx1 + dy1 * dy1) * Math.Sqrt(dx2 * dx2 + dy2 * dy2))));
             // Converts radians to degrees, so pi/2 becomes 90. The result never has a sign and
             // never exceeds 180.
             return (float)(180.0f * inner_prod / Math.PI);
